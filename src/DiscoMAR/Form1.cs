@@ -890,7 +890,7 @@ namespace DiscoMAR
                                 {
                                     string textSize = DecryptString(xmlNode.Value, key);
 
-                                    DataGridViewCellStyle dcs = new DataGridViewCellStyle();
+                                    DataGridViewCellStyle dcs = new DataGridViewCellStyle(this.dgvDoses.DefaultCellStyle);
                                     this.tsCmbTextSize.Text = textSize;
                                     if (textSize == "Medium")
                                     {
@@ -1545,7 +1545,7 @@ namespace DiscoMAR
             {
                 if (cmdArgs[i].ToUpper().StartsWith("FILE -"))
                 {
-                    this.xmlFile = cmdArgs[i].ToUpper().Replace("FILE -", "");
+                    this.xmlFile = cmdArgs[i].Substring("FILE -".Length);
                     break;
                 }
             }
@@ -2528,7 +2528,7 @@ namespace DiscoMAR
 
         private void tsCmbTextSize_SelectedIndexChanged(object sender, EventArgs e)
         {
-            DataGridViewCellStyle dcs = new DataGridViewCellStyle();
+            DataGridViewCellStyle dcs = new DataGridViewCellStyle(this.dgvDoses.DefaultCellStyle);
             if (this.tsCmbTextSize.Text == "Medium")
             {
                 dcs.Font = new Font(this.dgvDoses.DefaultCellStyle.Font.Name, 10);

@@ -32,7 +32,9 @@ namespace DiscoMAR.Tests
                 top = dialog;
                 if (dialog == null) return;
                 seen.Add(TextOf(dialog));
-                if (queue.Count > 0) queue.Dequeue()(dialog); else dialog.Close();
+                // Answered from the dialog's own queue, so that the timer also reaches a dialog the answer opens.
+                Action<Form> answer = queue.Count > 0 ? queue.Dequeue() : d => d.Close();
+                dialog.BeginInvoke(answer, dialog);
             };
             timer.Start();
             try { action(); }
@@ -67,5 +69,50 @@ namespace DiscoMAR.Tests
         }
 
         public static Action<Form> Press(string text) { return d => Click(d, text); }
+
+        // A copy of the sample in a new folder (the program writes into the file it opens), with
+        // the given MedPassDetails values re-encrypted.
+        public static string Sample(params string[] detailAndValue)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "MedPass.xml");
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(Path.Combine(Path.GetDirectoryName(typeof(Ui).Assembly.Location), "MedPass.xml"));
+            for (int i = 0; i < detailAndValue.Length; i += 2)
+                doc.SelectSingleNode("//MedPass/MedPassDetails/" + detailAndValue[i]).InnerText = Form1.EncryptString(detailAndValue[i + 1], "DEFAULTKEY");
+            doc.Save(file);
+            return file;
+        }
+
+        public static Action<Form> ChooseFile(string file)
+        {
+            return d =>
+            {
+                All(d).First(c => c.GetType() == typeof(ComboBox) && !c.Text.StartsWith("DiscoMAR")).Text = file;
+                Click(d, "Open");
+            };
+        }
+
+        public static Action<Form> Login(string user, string password)
+        {
+            return d =>
+            {
+                Get<TextBox>(d, "txtUser").Text = user;
+                Get<TextBox>(d, "txtPassword").Text = password;
+                Click(d, "Login");
+            };
+        }
+
+        // Shows Form1 as Program does, opens the file with the Open File button and logs in.
+        public static Form1 Open(string file, string user = "nurse1", string password = "pass1")
+        {
+            var form = new Form1();
+            form.Show();
+            Answer(() => Get<ToolStripButton>(form, "tsBtnOpenFile").PerformClick(), ChooseFile(file), Login(user, password));
+            return form;
+        }
+
+        public static DataGridView Grid(Form1 form) { return Get<DataGridView>(form, "dgvDoses"); }
     }
 }
