@@ -1423,6 +1423,7 @@ namespace DiscoMAR
                     {
                         dgvDoses.Rows[iList[i]].Cells["Administered"].Value = "No";
                         dgvDoses.Rows[iList[i]].Cells["Reason"].Value = strReason;
+                        updateDoseXMLValue(dgvDoses.Rows[iList[i]].Tag.ToString(), "Administered", "No");
                         dgvDoses.Rows[iList[i]].DefaultCellStyle.BackColor = Color.Tomato;
                     }
                 }

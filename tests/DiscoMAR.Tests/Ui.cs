@@ -31,6 +31,10 @@ namespace DiscoMAR.Tests
                 if (dialog == top) return;
                 top = dialog;
                 if (dialog == null) return;
+                // A dialog that is hidden and shown again (the same instance) is a new dialog.
+                EventHandler hidden = null;
+                hidden = (o, a) => { if (!dialog.Visible) { dialog.VisibleChanged -= hidden; if (top == dialog) top = null; } };
+                dialog.VisibleChanged += hidden;
                 seen.Add(TextOf(dialog));
                 // Answered from the dialog's own queue, so that the timer also reaches a dialog the answer opens.
                 Action<Form> answer = queue.Count > 0 ? queue.Dequeue() : d => d.Close();
