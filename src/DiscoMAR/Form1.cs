@@ -2475,7 +2475,7 @@ namespace DiscoMAR
                         string meDPassFolder = this.medPassFolder;
                         if (!meDPassFolder.EndsWith("\\"))
                             meDPassFolder += "\\";
-                        string useXmlFile = xmlFile.Replace(meDPassFolder,"");
+                        string useXmlFile = Path.GetFileName(xmlFile);
                         string strUpload;
                         strUpload = "put -delete " + "\"" + xmlFile + "\"" + "  " + "\"" + uploadStr + "/Completed_" + useXmlFile + "\"";
                         this.reader.Close();

@@ -415,9 +415,9 @@ namespace DiscoMAR
 			{
 				medPassFolder = "";
 			}
-			// Saved connection values and the working folder are shown only in hosted mode. In
-			// local mode the folder box stays empty, so saving without picking a folder writes an
-			// empty WORKING value.
+			// Saved connection values are shown only in hosted mode. The working folder applies in
+			// both modes, so it is always shown and saved again as it was.
+			txtMedPassFolder.Text = medPassFolder;
 			if(bHosted == true)
 			{
 				rdoHostedYes.Checked = true;
@@ -428,7 +428,6 @@ namespace DiscoMAR
 				txtKey.Text = sftpKey;
 				txtCompletedMedPassDirectory.Text = sftpCompleteFolder;
 				txtPendingMedPassDirectory.Text = sftpPendingFolder;
-				txtMedPassFolder.Text = medPassFolder;
 			}
 			else
 			{
