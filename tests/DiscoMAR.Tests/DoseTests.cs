@@ -32,16 +32,6 @@ namespace DiscoMAR.Tests
             return d => { Ui.Get<ComboBox>(d, "cmbReason").Text = reason; Ui.Click(d, "OK"); };
         }
 
-        static Action<Form> Choose(string choice)
-        {
-            return d =>
-            {
-                DataGridView choices = Ui.Get<DataGridView>(d, "dgvChoices");
-                choices.CurrentCell = choices.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == choice).Cells[0];
-                Ui.Get<ToolStripButton>(d, "tsBtnSel").PerformClick();
-            };
-        }
-
         static string Stored(Form1 form, string tlid, string column)
         {
             var doc = new XmlDocument();
@@ -145,7 +135,7 @@ namespace DiscoMAR.Tests
                 DataGridView grid = Ui.Grid(form);
                 grid.CurrentCell = grid.Rows[1].Cells["Medication"];
                 var seen = Ui.Answer(Ui.Get<ToolStripButton>(form, "btnUnableToScan").PerformClick,
-                    Choose("Medication"), Choose("Selected Medication"),
+                    Ui.Choose("Medication"), Ui.Choose("Selected Medication"),
                     d => { Ui.Get<TextBox>(d, "txtZoom").Text = "Label torn: no code"; Ui.Click(d, "OK"); });
                 Assert.Equal("Unable to Scan Reason", seen[2]);
                 Assert.Equal(new object[] { "No", "No: Label torn. no code", "No" }, grid.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["MedVerified"].Value));

@@ -110,10 +110,8 @@ namespace DiscoMAR.Tests
                 Ui.Answer(Ui.Get<ToolStripButton>(form, "tsBtnDownload").PerformClick,
                     d =>
                     {
-                        DataGridView choices = Ui.Get<DataGridView>(d, "dgvChoices");
-                        offered = choices.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
-                        choices.CurrentCell = choices.Rows[Array.IndexOf(offered, name)].Cells[0];
-                        Ui.Get<ToolStripButton>(d, "tsBtnSel").PerformClick();
+                        offered = Ui.Get<DataGridView>(d, "dgvChoices").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
+                        Ui.Choose(name)(d);
                     },
                     Ui.Login("nurse1", "pass1"));
                 Assert.Contains(name, offered);

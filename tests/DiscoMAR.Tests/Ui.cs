@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using DiscoMAR;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -87,6 +86,17 @@ namespace DiscoMAR.Tests
                 doc.SelectSingleNode("//MedPass/MedPassDetails/" + detailAndValue[i]).InnerText = Form1.EncryptString(detailAndValue[i + 1], "DEFAULTKEY");
             doc.Save(file);
             return file;
+        }
+
+        // Picks a row of frmGetAChoice and presses Select.
+        public static Action<Form> Choose(string choice)
+        {
+            return d =>
+            {
+                DataGridView choices = Get<DataGridView>(d, "dgvChoices");
+                choices.CurrentCell = choices.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[0].Value == choice).Cells[0];
+                Get<ToolStripButton>(d, "tsBtnSel").PerformClick();
+            };
         }
 
         public static Action<Form> ChooseFile(string file)
