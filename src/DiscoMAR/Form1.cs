@@ -431,6 +431,7 @@ namespace DiscoMAR
             // 
             this.tsTxtFind.Name = "tsTxtFind";
             this.tsTxtFind.Size = new System.Drawing.Size(100, 25);
+            this.tsTxtFind.TextBox.MinimumSize = new System.Drawing.Size(100, 0);
             // 
             // tsBtnFindPrev
             // 
@@ -1287,7 +1288,7 @@ namespace DiscoMAR
                         if (dgvDoses.Rows[rowNum].Cells["UserVerified"].Value.ToString() == "No")
                         {
                             MessageBox.Show("You must verify the user before entering a dose.");
-                            cmb.SelectedIndex = -1;
+                            dgvDoses.Rows[rowNum].Cells[colNum].Value = "";
                             return;
                         }
                     }
@@ -1297,7 +1298,7 @@ namespace DiscoMAR
                         if (dgvDoses.Rows[rowNum].Cells["PtVerified"].Value.ToString() == "No")
                         {
                             MessageBox.Show("You must verify the patient before entering a dose.");
-                            cmb.SelectedIndex = -1;
+                            dgvDoses.Rows[rowNum].Cells[colNum].Value = "";
                             return;
                         }
                     }
@@ -1307,7 +1308,7 @@ namespace DiscoMAR
                         if (dgvDoses.Rows[rowNum].Cells["MedVerified"].Value.ToString() == "No")
                         {
                             MessageBox.Show("You must verify the medication before entering a dose.");
-                            cmb.SelectedIndex = -1;
+                            dgvDoses.Rows[rowNum].Cells[colNum].Value = "";
                             return;
                         }
                     }
@@ -2513,6 +2514,7 @@ namespace DiscoMAR
                             }
                             MessageBox.Show("Med Pass File Uploaded");
                             this.xmlFile = "";
+                            tsBtnFinish.Enabled = false;
                         }
                     }
                     else
@@ -2547,6 +2549,10 @@ namespace DiscoMAR
                 dcs.Font = new Font(this.dgvDoses.DefaultCellStyle.Font.Name, 8);
             }
             this.dgvDoses.DefaultCellStyle = dcs;
+            this.dgvDoses.RowTemplate.MinimumHeight = dcs.Font.Height + 10;
+            foreach (DataGridViewRow row in this.dgvDoses.Rows)
+                row.MinimumHeight = dcs.Font.Height + 10;
+            this.dgvDoses.AutoResizeColumns();
         }
 
         private void tsBtnFindPrev_Click(object sender, EventArgs e)

@@ -100,6 +100,7 @@ namespace DiscoMAR.Tests
                 var seen = Ui.Answer(() => Administer(form, 0, "Yes"), Ui.Press("OK"));
                 Assert.Equal(new[] { "You must verify the user before entering a dose." }, seen);
                 Assert.Equal("", Stored(form, "T1001", "Administered"));
+                Assert.Equal("", Ui.Grid(form).Rows[0].Cells["Administered"].Value);
                 Scan(form, "[U100]");
                 Assert.Empty(Ui.Answer(() => Administer(form, 0, "Yes")));
                 Assert.Equal("Yes", Stored(form, "T1001", "Administered"));

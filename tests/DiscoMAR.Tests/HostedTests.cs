@@ -141,6 +141,7 @@ namespace DiscoMAR.Tests
                 Assert.False(File.Exists(file));
                 Assert.Equal(0, Ui.Grid(form).Rows.Count);
                 Assert.Equal("", form.xmlFile);
+                Assert.False(Ui.Get<ToolStripButton>(form, "tsBtnFinish").Enabled);
             }
         }
     }

@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -74,8 +75,11 @@ namespace DiscoMAR.Tests
                 DataGridView grid = Ui.Grid(form);
                 Assert.Equal(10, grid.DefaultCellStyle.Font.Size);
                 Assert.False(grid.DefaultCellStyle.ForeColor.IsEmpty);
+                int mediumHeight = grid.Rows[0].Height;
                 Ui.Get<ToolStripComboBox>(form, "tsCmbTextSize").SelectedItem = "Large";
                 Assert.Equal(12, grid.DefaultCellStyle.Font.Size);
+                // Mono keeps rows 22 px high and draws no text that does not fit: the rows must grow.
+                Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(r.Height > mediumHeight));
                 Assert.False(grid.DefaultCellStyle.ForeColor.IsEmpty);
             }
         }
@@ -89,6 +93,7 @@ namespace DiscoMAR.Tests
                 ToolStripTextBox find = Ui.Get<ToolStripTextBox>(form, "tsTxtFind");
                 ToolStripButton next = Ui.Get<ToolStripButton>(form, "tsBtnFindNext");
                 ToolStripButton previous = Ui.Get<ToolStripButton>(form, "tsBtnFindPrev");
+                Assert.True(find.Width > 0);
                 grid.CurrentCell = grid.Rows[0].Cells["Medication"];
                 find.Text = "doe";
                 next.PerformClick();
