@@ -2,7 +2,8 @@
 # Stand-in for WinSCP.com, WinSCP's command-line client, which runs on Windows only. It reads a
 # WinSCP script from standard input and hands the transfers to curl (SFTP or FTP). It knows only
 # what DiscoMAR sends: /log=<file>, option, open, ls, get [-delete], put [-delete]. It stops at
-# the first failure (exit code 1) and writes an XML log in WinSCP's session namespace.
+# the first failure (exit code 1) and writes an XML log in WinSCP's session namespace. Like
+# WinSCP, it prints what ls lists on standard output.
 log=/dev/null
 for arg in "$@"; do
   case "$arg" in /log=*) log=${arg#/log=} ;; esac
@@ -77,7 +78,9 @@ while IFS= read -r line || [ -n "$line" ]; do
       entries+="  <ls><files>"$'\n'
       while IFS= read -r name; do
         name=${name%$'\r'}
-        [ -n "$name" ] && entries+="    <file><filename value=\"$(xml "$name")\"/></file>"$'\n'
+        [ -n "$name" ] || continue
+        entries+="    <file><filename value=\"$(xml "$name")\"/></file>"$'\n'
+        printf '%s\n' "$name"
       done <<< "$names"
       entries+="  </files></ls>"$'\n'
       ;;

@@ -722,17 +722,26 @@ namespace DiscoMAR
             bool bValidXML = false;
             reader = new XmlTextReader(xmlFilePath);
             //Make sure it is a valid XMl File..
-            if (reader.Read())
+            try
             {
-                do
+                if (reader.Read())
                 {
-                    if (reader.NodeType == XmlNodeType.Element && reader.Name.Contains("MedPass"))
+                    do
                     {
-                        bValidXML = true;
-                        xmlText = reader.ReadOuterXml();
-                        break;
-                    }
-                } while (reader.Read());
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name.Contains("MedPass"))
+                        {
+                            bValidXML = true;
+                            xmlText = reader.ReadOuterXml();
+                            break;
+                        }
+                    } while (reader.Read());
+                }
+            }
+            catch (Exception)
+            {
+                reader.Close();
+                bFillingGrid = false;
+                throw;
             }
             reader.Close();
             if (!bValidXML)
@@ -741,15 +750,12 @@ namespace DiscoMAR
                 bFillingGrid = false;
                 return;
             }
-            xmlFile = xmlFilePath;
             //Used MemoryStream to enable parsing of encoded string data for BarCode
             //DataSet values with special characters are XML Encoded....
             MemoryStream ms = new MemoryStream(System.Text.Encoding.Default.GetBytes(xmlText));
 
-            barcode = new BarCode();
             reader = new XmlTextReader(xmlFilePath);
             XmlDocument xmlDoc = new XmlDocument();
-            this.xmlDoc = xmlDoc;
             xmlDoc.Load(ms);
             XPathNavigator xmlNav = xmlDoc.CreateNavigator();
             LoginForm frm = new LoginForm();
@@ -757,8 +763,12 @@ namespace DiscoMAR
             frm.ShowDialog();
             if (frm.bSuccessfulLogin)
             {
+                xmlFile = xmlFilePath;
+                this.xmlDoc = xmlDoc;
+                barcode = new BarCode();
                 this.txtUser.Text = frm.CurrentUser;
                 userBarcode = frm.CurrentUserAcctNum;
+                bUserVerified = false;
                 //Check to see if CurrentUser is a UMC user to show the Lock/Unlock button..
                 if (frm.CurrentUser.StartsWith("UMC"))
                 {
@@ -1083,7 +1093,7 @@ namespace DiscoMAR
                     //Set the color for each Dose based upon the administered value...
                     for (int i = 0; i < dgvDoses.Rows.Count; i++)
                     {
-                        strAdministered = dgvDoses.Rows[i].Cells["Administered"].Value.ToString();
+                        strAdministered = Convert.ToString(dgvDoses.Rows[i].Cells["Administered"].Value);
                         if (strAdministered == "Yes")
                         {
                             dgvDoses.Rows[i].DefaultCellStyle.BackColor = Color.PaleGreen;
@@ -1131,8 +1141,8 @@ namespace DiscoMAR
                 }
                 int count = dgvDoses.Rows.Count;
                 this.tsLblCount.Text = "Count: " + count;
-                bFillingGrid = false;
             }
+            bFillingGrid = false;
         }
 
         private void dgvDoses_CellValueChanged(object sender, DataGridViewCellEventArgs e)
@@ -1224,7 +1234,7 @@ namespace DiscoMAR
                 while (temp1.MoveNext())
                 {
                     XPathNavigator xmlNode = temp1.Current;
-                    if (xmlNode.Name == "Status" && xmlNode.Value != "*In-Process*")
+                    if (xmlNode.Name == "Status" && DecryptString(xmlNode.Value, "DEFAULTKEY") != "*In-Process*" && DecryptString(xmlNode.Value, "DEFAULTKEY") != "Complete")
                     {
                         colValue = EncryptString("*In-Process*", "DEFAULTKEY");
                         //Update the Status in the XML and the TextBox
@@ -1439,7 +1449,7 @@ namespace DiscoMAR
                     do
                     {
                         XPathNavigator xmlNode = temp1.Current;
-                        if (xmlNode.Name == "Status" && xmlNode.Value == "Complete")
+                        if (xmlNode.Name == "Status" && DecryptString(xmlNode.Value, "DEFAULTKEY") == "Complete")
                         {
                             MessageBox.Show("This Med Pass has already been marked complete.");
                             break;
@@ -2281,7 +2291,7 @@ namespace DiscoMAR
                 string openStr = "", envSep = ":";
                 if (sftpPort == "21")
                 {
-                    openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort + '\"';
+                    openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort;
                 }
                 else
                 {
@@ -2384,9 +2394,11 @@ namespace DiscoMAR
                             string strDownLoad = "get -delete " + "\"" + downloadStr + escapedName + "\"" + "  " + "\"" + selChoice + escapedName + "\"";
                             p.StandardInput.WriteLine(strDownLoad);
                             p.StandardInput.Close();
+                            p.StandardOutput.ReadToEnd();
                             p.WaitForExit();
                             if (p.ExitCode != 0)
                             {
+                                xmlNav = new XPathDocument(wscpLogFile).CreateNavigator();
                                 foreach (XPathNavigator nav in xmlNav.Select("//w:message", nsmgr))
                                 {
                                     errorStr += nav.Value;
@@ -2460,7 +2472,7 @@ namespace DiscoMAR
                     string openStr = "", envSep = ":";
                     if (sftpPort == "21")
                     {
-                        openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort + '\"';
+                        openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort;
                     }
                     else
                     {

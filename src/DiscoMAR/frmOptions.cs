@@ -665,7 +665,7 @@ namespace DiscoMAR
 				{
 					// User and password are escaped because ':' or '@' inside them would break the
 					// URL. For example a user of "a@b" becomes "a%40b".
-					s = "FTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text + "\"";
+					s = "FTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text;
 				}
 				else
 				{
@@ -691,6 +691,10 @@ namespace DiscoMAR
 			catch(Exception er)
 			{
 				MessageBox.Show(er.Message);
+			}
+			finally
+			{
+				process.Dispose();
 			}
 		}
 	}

@@ -104,6 +104,46 @@ namespace DiscoMAR.Tests
                 Scan(form, "[U100]");
                 Assert.Empty(Ui.Answer(() => Administer(form, 0, "Yes")));
                 Assert.Equal("Yes", Stored(form, "T1001", "Administered"));
+                // The next file's login asks for a scan again.
+                Ui.Answer(Ui.Get<ToolStripButton>(form, "tsBtnOpenFile").PerformClick, Ui.ChooseFile(Ui.Sample("UserScan", "Y")), Ui.Login("UMCadmin", "admin1"));
+                seen = Ui.Answer(() => Administer(form, 0, "Yes"), Ui.Press("OK"));
+                Assert.Equal(new[] { "You must verify the user before entering a dose." }, seen);
+                Assert.Equal("", Stored(form, "T1001", "Administered"));
+            }
+        }
+
+        [Fact]
+        public void CancelledLoginKeepsTheOpenFileAndItsEdits()
+        {
+            using (Form1 form = Ui.Open(Ui.Sample()))
+            {
+                string file = form.xmlFile;
+                Ui.Answer(Ui.Get<ToolStripButton>(form, "tsBtnOpenFile").PerformClick, Ui.ChooseFile(Ui.Sample()), Ui.Press("Cancel"));
+                Assert.Equal(file, form.xmlFile);
+                Ui.Grid(form).Rows[0].Cells["Comments"].Value = "Given late";
+                Assert.Equal("Given late", Stored(form, "T1001", "Comments"));
+                Scan(form, "[B200]");
+                Assert.Equal("Yes", Stored(form, "T1002", "PtVerified"));
+            }
+        }
+
+        [Fact]
+        public void ADoseWithoutAnAdministeredValueStillOpensAndSavesEdits()
+        {
+            string file = Ui.Sample();
+            var doc = new XmlDocument();
+            doc.Load(file);
+            XmlNode administered = doc.SelectSingleNode("//MedPass/Doses/Dose[TLID='T1002']/Administered");
+            administered.ParentNode.RemoveChild(administered);
+            doc.Save(file);
+            using (var form = new Form1())
+            {
+                form.Show();
+                var seen = Ui.Answer(Ui.Get<ToolStripButton>(form, "tsBtnOpenFile").PerformClick, Ui.ChooseFile(file), Ui.Login("nurse1", "pass1"));
+                Assert.Equal(2, seen.Count);
+                Assert.Equal(Color.LightSkyBlue, Ui.Grid(form).Rows[2].DefaultCellStyle.BackColor);
+                Ui.Grid(form).Rows[2].Cells["Comments"].Value = "Given late";
+                Assert.Equal("Given late", Stored(form, "T1003", "Comments"));
             }
         }
 
@@ -187,6 +227,8 @@ namespace DiscoMAR.Tests
                 Assert.True(Ui.Get<ToolStripLabel>(form, "tsLblLocked").Visible);
                 Assert.True(Ui.Grid(form).Columns["Administered"].ReadOnly);
                 Assert.True(Ui.Grid(form).Columns["Comments"].ReadOnly);
+                Scan(form, "[B100]");
+                Assert.Equal("Complete", Stored(form, null, "Status"));
                 using (Form1 again = Ui.Open(form.xmlFile))
                 {
                     Assert.Equal("No", Ui.Grid(again).Rows[1].Cells["Administered"].Value);

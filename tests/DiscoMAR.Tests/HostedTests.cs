@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -103,6 +104,11 @@ namespace DiscoMAR.Tests
             string name = "Ward_" + Path.GetFileName(working) + ".xml";
             File.Copy(Ui.Sample(), Path.Combine(Pending, name));
             File.WriteAllText(Path.Combine(Pending, "notes.txt"), "not a med pass");
+            // A listing longer than a pipe holds: the program must read what WinSCP prints.
+            string[] listed = Enumerable.Range(0, 300).Select(i => Path.Combine(Pending, i + new string('x', 230) + ".txt")).ToArray();
+            foreach (string file in listed) File.WriteAllText(file, "");
+            // Ends a hung WinSCP session after 20 s, so that the fault fails the test instead of stopping the run.
+            using (new System.Threading.Timer(_ => Process.Start("pkill", "-f Utilities/WinSCP.com"), null, 20000, -1))
             using (var form = new Form1())
             {
                 form.Show();
@@ -113,13 +119,14 @@ namespace DiscoMAR.Tests
                         offered = Ui.Get<DataGridView>(d, "dgvChoices").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).ToArray();
                         Ui.Choose(name)(d);
                     },
-                    Ui.Login("nurse1", "pass1"));
+                    d => { if (d is LoginForm) Ui.Login("nurse1", "pass1")(d); else d.Close(); });
                 Assert.Contains(name, offered);
                 Assert.DoesNotContain("notes.txt", offered);
                 Assert.False(File.Exists(Path.Combine(Pending, name)));
                 Assert.True(File.Exists(Path.Combine(working, name)));
                 Assert.Equal(3, Ui.Grid(form).Rows.Count);
             }
+            foreach (string file in listed) File.Delete(file);
         }
 
         [Fact]
