@@ -783,10 +783,10 @@ namespace DiscoMAR
                 reasonList = "";
 
                 //Try this to see if it's a MedPass...
-                XPathNavigator temp = xmlNav.SelectSingleNode("//MedPass/MedPassDetails");
-                if (temp != null)
+                XPathNavigator navDetails = xmlNav.SelectSingleNode("//MedPass/MedPassDetails");
+                if (navDetails != null)
                 {
-                    XPathNodeIterator xmlIterator = temp.SelectChildren(XPathNodeType.Element);
+                    XPathNodeIterator xmlIterator = navDetails.SelectChildren(XPathNodeType.Element);
                     if (xmlIterator != null)
                     {
                         if (xmlIterator.MoveNext())
@@ -816,13 +816,11 @@ namespace DiscoMAR
                                 }
                                 if (xmlNode.Name == "BarcodeStartChar")
                                 {
-                                    string startChar = DecryptString(xmlNode.Value, "STARTCHAR");
-                                    barcode.m_StartChar = startChar;
+                                    barcode.m_StartChar = DecryptString(xmlNode.Value, "STARTCHAR");
                                 }
                                 if (xmlNode.Name == "BarcodeEndChar")
                                 {
-                                    string endChar = DecryptString(xmlNode.Value, "ENDCHAR");
-                                    barcode.m_EndChar = endChar;
+                                    barcode.m_EndChar = DecryptString(xmlNode.Value, "ENDCHAR");
                                 }
                                 if (xmlNode.Name == "MedScan")
                                 {
@@ -894,8 +892,7 @@ namespace DiscoMAR
                                 }
                                 if (xmlNode.Name == "AccountNumDescription")
                                 {
-                                    string ptAccountNumDesc = DecryptString(xmlNode.Value, key);
-                                    this.accountDesc = ptAccountNumDesc;
+                                    this.accountDesc = DecryptString(xmlNode.Value, key);
                                 }
                                 if (xmlNode.Name == "TextSize")
                                 {
@@ -937,11 +934,9 @@ namespace DiscoMAR
                 //Iterate thru Columns
                 DataGridViewTextBoxColumn tbC;
                 DataGridViewComboBoxColumn cboC;
-                string colName = "", colHeader = "", colVisible = "", colReadOnly = "", colTypes = "", cType = "";
+                string colName = "", colHeader = "", colVisible = "", colReadOnly = "", colPossibleValues = "", cType = "";
                 XPathNodeIterator nav;
                 XPathNavigator navTemp;
-                char[] sepChar;
-                string arrayItem;
 
                 XPathNavigator navCols = xmlNav.SelectSingleNode("//MedPass/Columns");
                 if (navCols != null)
@@ -951,12 +946,12 @@ namespace DiscoMAR
                     {
                         do
                         {
-                            colTypes = "";
-                            colHeader = colTypes;
-                            colVisible = colTypes;
-                            colReadOnly = colTypes;
-                            cType = colTypes;
-                            colName = colTypes;
+                            colPossibleValues = "";
+                            colHeader = colPossibleValues;
+                            colVisible = colPossibleValues;
+                            colReadOnly = colPossibleValues;
+                            cType = colPossibleValues;
+                            colName = colPossibleValues;
                             nav = navIteratorColumns.Current.SelectChildren(System.Xml.XPath.XPathNodeType.Element);
                             if (nav.MoveNext())
                             {
@@ -985,7 +980,7 @@ namespace DiscoMAR
                                     }
                                     else if (navTemp.Name == "Column_PossibleValues")
                                     {
-                                        colTypes = DecryptString(navTemp.Value, key);
+                                        colPossibleValues = DecryptString(navTemp.Value, key);
                                     }
                                 } while (nav.MoveNext());
                             }
@@ -1011,12 +1006,10 @@ namespace DiscoMAR
                                 {
                                     cboC.ReadOnly = false;
                                 }
-                                sepChar = "\t".ToCharArray();
-                                string[] ctArray = colTypes.Split(sepChar, StringSplitOptions.RemoveEmptyEntries);
+                                string[] ctArray = colPossibleValues.Split("\t".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                                 for (int i = 0; i < ctArray.Length; i++)
                                 {
-                                    arrayItem = ctArray[i];
-                                    cboC.Items.Add(arrayItem);
+                                    cboC.Items.Add(ctArray[i]);
                                 }
                                 dgvDoses.Columns.Add(cboC);
                             }
@@ -1066,24 +1059,24 @@ namespace DiscoMAR
                 XPathNavigator navDoses = xmlNav.SelectSingleNode("//MedPass/Doses");
                 if (navDoses != null)
                 {
-                    XPathNodeIterator xmlIterator1 = navDoses.SelectChildren("Dose", navDoses.NamespaceURI);
-                    while (xmlIterator1.MoveNext())
+                    XPathNodeIterator doseIterator = navDoses.SelectChildren("Dose", navDoses.NamespaceURI);
+                    while (doseIterator.MoveNext())
                     {
-                        XPathNavigator nav1 = xmlIterator1.Current;
+                        XPathNavigator navDose = doseIterator.Current;
                         dgvDoses.Rows.Add();
-                        XPathNodeIterator temp1 = nav1.SelectChildren(XPathNodeType.Element);
-                        while (temp1.MoveNext())
+                        XPathNodeIterator doseFieldIterator = navDose.SelectChildren(XPathNodeType.Element);
+                        while (doseFieldIterator.MoveNext())
                         {
                             try
                             {
-                                XPathNavigator temp2 = temp1.Current;
-                                if (temp2.Name == "TLID")
+                                XPathNavigator doseField = doseFieldIterator.Current;
+                                if (doseField.Name == "TLID")
                                 {
-                                    dgvDoses.Rows[dgvDoses.Rows.Count - 1].Tag = (object)(temp2.Value);
+                                    dgvDoses.Rows[dgvDoses.Rows.Count - 1].Tag = doseField.Value;
                                 }
                                 else
                                 {
-                                    dgvDoses.Rows[dgvDoses.Rows.Count - 1].Cells[temp2.Name].Value = DecryptString(temp2.Value, dgvDoses.Rows[dgvDoses.Rows.Count - 1].Tag.ToString());
+                                    dgvDoses.Rows[dgvDoses.Rows.Count - 1].Cells[doseField.Name].Value = DecryptString(doseField.Value, dgvDoses.Rows[dgvDoses.Rows.Count - 1].Tag.ToString());
                                 }
                             }
                             catch (Exception ) { }
@@ -1139,8 +1132,7 @@ namespace DiscoMAR
                     }
 
                 }
-                int count = dgvDoses.Rows.Count;
-                this.tsLblCount.Text = "Count: " + count;
+                this.tsLblCount.Text = "Count: " + dgvDoses.Rows.Count;
             }
             bFillingGrid = false;
         }
