@@ -1174,12 +1174,12 @@ namespace DiscoMAR
                 while (xmlDoseIterator.MoveNext())
                 {
                     bMatchedDose = false;
-                    XPathNodeIterator DoseIterator = xmlDoseIterator.Current.SelectChildren(XPathNodeType.Element);
-                    while (DoseIterator.MoveNext())
+                    XPathNodeIterator doseFieldIterator = xmlDoseIterator.Current.SelectChildren(XPathNodeType.Element);
+                    while (doseFieldIterator.MoveNext())
                     {
                         try
                         {
-                            XPathNavigator xmlDoseNode = DoseIterator.Current;
+                            XPathNavigator xmlDoseNode = doseFieldIterator.Current;
                             if(xmlDoseNode.Name == "TLID" && xmlDoseNode.Value == tlid)
                             {
                                 bMatchedDose = true;
@@ -1219,13 +1219,13 @@ namespace DiscoMAR
                 }
             }
 
-            XPathNavigator xmlTemp = xmlDoc.CreateNavigator().SelectSingleNode("//MedPass/MedPassDetails");
-            XPathNodeIterator temp1 = xmlTemp.SelectChildren(System.Xml.XPath.XPathNodeType.Element);
-            if (xmlTemp != null)
+            XPathNavigator navDetails = xmlDoc.CreateNavigator().SelectSingleNode("//MedPass/MedPassDetails");
+            XPathNodeIterator detailIterator = navDetails.SelectChildren(System.Xml.XPath.XPathNodeType.Element);
+            if (navDetails != null)
             {
-                while (temp1.MoveNext())
+                while (detailIterator.MoveNext())
                 {
-                    XPathNavigator xmlNode = temp1.Current;
+                    XPathNavigator xmlNode = detailIterator.Current;
                     if (xmlNode.Name == "Status" && DecryptString(xmlNode.Value, "DEFAULTKEY") != "*In-Process*" && DecryptString(xmlNode.Value, "DEFAULTKEY") != "Complete")
                     {
                         colValue = EncryptString("*In-Process*", "DEFAULTKEY");
@@ -1399,14 +1399,12 @@ namespace DiscoMAR
             {
                 if (bPreventAllNoDoses)
                 {
-                    int stillOpen = iNotEntered;
-                    MessageBox.Show("You still have " + stillOpen + " undocumented doses.  These doses must be documented (Marked as Yes, No, or KOP) before finishing the med pass.");
+                    MessageBox.Show("You still have " + iNotEntered + " undocumented doses.  These doses must be documented (Marked as Yes, No, or KOP) before finishing the med pass.");
                     return;
                 }
                 else
                 {
-                    int stillOpen = iNotEntered;
-                    String strMessage = "You still have " + stillOpen + " undocumented doses.\r\n";
+                    String strMessage = "You still have " + iNotEntered + " undocumented doses.\r\n";
                     strMessage += "Would you like to return and document them?\r\n";
                     strMessage += "If not, they will be assigned an Administered value of \"No\" and you will be prompted to choose or enter a reason why the doses ";
                     strMessage += " were not administered.\r\n\r\nChoose Yes to return and document these doses.\r\n\r\nChoose No to mark these doses as Not Administered.";
@@ -1432,15 +1430,15 @@ namespace DiscoMAR
                 }
             }
 
-            XPathNavigator xmlTemp = xmlDoc.CreateNavigator().SelectSingleNode("//MedPass/MedPassDetails");
-            XPathNodeIterator temp1 = xmlTemp.SelectChildren(System.Xml.XPath.XPathNodeType.Element);
-            if (xmlTemp != null)
+            XPathNavigator navDetails = xmlDoc.CreateNavigator().SelectSingleNode("//MedPass/MedPassDetails");
+            XPathNodeIterator detailIterator = navDetails.SelectChildren(System.Xml.XPath.XPathNodeType.Element);
+            if (navDetails != null)
             {
-                if (temp1.MoveNext())
+                if (detailIterator.MoveNext())
                 {
                     do
                     {
-                        XPathNavigator xmlNode = temp1.Current;
+                        XPathNavigator xmlNode = detailIterator.Current;
                         if (xmlNode.Name == "Status" && DecryptString(xmlNode.Value, "DEFAULTKEY") == "Complete")
                         {
                             MessageBox.Show("This Med Pass has already been marked complete.");
@@ -1455,9 +1453,8 @@ namespace DiscoMAR
                             {
                                 break;
                             }
-                            string finText = EncryptString("Complete", "DEFAULTKEY");
                             //Update the Status in the XML and the TextBox
-                            xmlNode.SetValue(finText);
+                            xmlNode.SetValue(EncryptString("Complete", "DEFAULTKEY"));
                             this.txtStatus.Text = "Complete";
                             this.tsLblLocked.Visible = true;
                             xmlDoc.Save(xmlFile);
@@ -1465,7 +1462,7 @@ namespace DiscoMAR
                             this.disableColumns();
                             
                         }
-                    } while (temp1.MoveNext());
+                    } while (detailIterator.MoveNext());
                 }
             }
         }
