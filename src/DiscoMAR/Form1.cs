@@ -1989,12 +1989,11 @@ namespace DiscoMAR
                                     dgvDoses.Rows[i].Cells["PtVerified"].Style.BackColor = Color.PaleGreen;
                                 }
                             }
-                            string sMlist = "";
-                            string t = "\t";
+                            string rxBarcodes = "";
                             for (int i = 0; i < dgvDoses.Rows.Count; i++)
                             {
-                                sMlist = dgvDoses.Rows[i].Cells["RxBarcode"].Value.ToString();
-                                string[] sList = sMlist.Split(t.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                                rxBarcodes = dgvDoses.Rows[i].Cells["RxBarcode"].Value.ToString();
+                                string[] sList = rxBarcodes.Split("\t".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                                 for (int z = 0; z < sList.Length; z++)
                                 {
                                     if (sList[z] == barcode.m_BarCodeText)
@@ -2071,12 +2070,12 @@ namespace DiscoMAR
             if (frm.selChoice == "")
                 return;
             string strUnable = frm.selChoice.StartsWith("All") ? "All" : "Selected";
-            frmZoom frm1 = new frmZoom();
-            frm1.zoomtext = "";
-            frm1.columnName = "Unable to Scan Reason";
-            while (frm1.zoomtext == "")
+            frmZoom frmReason = new frmZoom();
+            frmReason.zoomtext = "";
+            frmReason.columnName = "Unable to Scan Reason";
+            while (frmReason.zoomtext == "")
             {
-                frm1.ShowDialog();
+                frmReason.ShowDialog();
             }
             if (strUnable == "All")
             {
@@ -2084,15 +2083,15 @@ namespace DiscoMAR
                 {
                     if (choice == "User")
                     {
-                        dgvDoses.Rows[i].Cells["UserVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                        dgvDoses.Rows[i].Cells["UserVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                     }
                     else if (choice == "Patient")
                     {
-                        dgvDoses.Rows[i].Cells["PtVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                        dgvDoses.Rows[i].Cells["PtVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                     }
                     else if (choice == "Medication")
                     {
-                        dgvDoses.Rows[i].Cells["MedVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                        dgvDoses.Rows[i].Cells["MedVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                     }
                 }
             }
@@ -2100,15 +2099,15 @@ namespace DiscoMAR
             {
                 if (choice == "User")
                 {
-                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["UserVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["UserVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                 }
                 else if (choice == "Patient")
                 {
-                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["PtVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["PtVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                 }
                 else if (choice == "Medication")
                 {
-                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["MedVerified"].Value = "No: " + frm1.zoomtext.Replace(":", ".");
+                    dgvDoses.Rows[dgvDoses.CurrentRow.Index].Cells["MedVerified"].Value = "No: " + frmReason.zoomtext.Replace(":", ".");
                 }
             }
         }
@@ -2563,16 +2562,16 @@ namespace DiscoMAR
                 MessageBox.Show("Please enter text to search for.");
                 return;
             }
-            int k, j, j1;
+            int k, j, selectedRow;
             try
             {
-                j1 = dgvDoses.SelectedCells[0].RowIndex;
+                selectedRow = dgvDoses.SelectedCells[0].RowIndex;
             }
             catch (Exception)
             {
-                j1 = dgvDoses.Rows.Count;
+                selectedRow = dgvDoses.Rows.Count;
             }
-            j = j1 - 1;
+            j = selectedRow - 1;
             while (j >= 0)
             {
                 for (k = 0; k < dgvDoses.Columns.Count; k++)
@@ -2596,16 +2595,16 @@ namespace DiscoMAR
                 return;
             }
             int k, j;
-            int j1 = 0;
+            int selectedRow = 0;
             try
             {
-                j1 = dgvDoses.SelectedCells[0].RowIndex;
+                selectedRow = dgvDoses.SelectedCells[0].RowIndex;
             }
             catch (Exception)
             {
-                j1 = -1;
+                selectedRow = -1;
             }
-            j = j1 + 1;
+            j = selectedRow + 1;
             while (j < dgvDoses.Rows.Count)
             {
                 for (k = 0; k < dgvDoses.Columns.Count; k++)
