@@ -2249,13 +2249,13 @@ namespace DiscoMAR
         {
             string wscpLogFile = "log.xml";
             Process p = new Process();
-            Assembly self1 = Assembly.GetExecutingAssembly();
-            string wscpFilePath = Path.GetDirectoryName(self1.Location);
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            string wscpFilePath = Path.GetDirectoryName(assembly.Location);
 
             wscpFilePath += "\\Utilities\\WinSCP.com";
             if(!File.Exists(wscpFilePath))
             {
-                wscpFilePath = Path.GetDirectoryName(self1.Location);
+                wscpFilePath = Path.GetDirectoryName(assembly.Location);
                 wscpFilePath += "\\WinSCP.com";
                 if(!File.Exists(wscpFilePath))
                 {
@@ -2276,14 +2276,14 @@ namespace DiscoMAR
             {
                 p.StandardInput.WriteLine("option batch abort");
                 p.StandardInput.WriteLine("option confirm off");
-                string openStr = "", envSep = ":";
+                string openStr = "";
                 if (sftpPort == "21")
                 {
-                    openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort;
+                    openStr = "FTP://" + sftpUser + ":" + sftpPassword + "@" + sftpServer + ":" + sftpPort;
                 }
                 else
                 {
-                    openStr = "SFTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort + " -hostkey=" + '\"' + sftpKey + '\"';
+                    openStr = "SFTP://" + sftpUser + ":" + sftpPassword + "@" + sftpServer + ":" + sftpPort + " -hostkey=" + '\"' + sftpKey + '\"';
                 }
                 p.StandardInput.WriteLine("open " + openStr);
                 string downloadStr = sftpPendingFolder;
@@ -2298,10 +2298,10 @@ namespace DiscoMAR
                     p.StandardInput.WriteLine("ls");
 
                 p.StandardInput.Close();
-                string outp = p.StandardOutput.ReadToEnd();
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
 
-                string fileList = "", subString1;
+                string fileList = "", fileName;
                 XPathDocument xmlLogDoc = new XPathDocument(wscpLogFile);
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(new NameTable());
                 nsmgr.AddNamespace("w", "http://winscp.net/schema/session/1.0");
@@ -2321,19 +2321,17 @@ namespace DiscoMAR
                 }
                 else
                 {
-                    XPathNodeIterator Files = xmlNav.Select("//w:file",nsmgr);
+                    XPathNodeIterator files = xmlNav.Select("//w:file",nsmgr);
                     
 
                     //Parse each file for a subdir.. filename = \dir
                     //              for file..  filename = filename.Txt...
                     // and set fileList accordingly..
-                    int itemCt;
-                    itemCt = Files.Count;
-                    errorStr += string.Format("There are " + itemCt.ToString() + " files and subdirectories.\r\n", new object[] { });
-                    foreach (XPathNavigator nav in Files)
+                    errorStr += "There are " + files.Count + " files and subdirectories.\r\n";
+                    foreach (XPathNavigator nav in files)
                     {
-                        subString1 = nav.SelectSingleNode("w:filename/@value", nsmgr).Value;
-                        if (subString1 == "..")
+                        fileName = nav.SelectSingleNode("w:filename/@value", nsmgr).Value;
+                        if (fileName == "..")
                             continue;
                         if (!nav.SelectSingleNode("w:filename/@value", nsmgr).Value.Contains("."))
                         {
@@ -2356,9 +2354,9 @@ namespace DiscoMAR
                         frm.ShowDialog();
                         if (frm.selChoice.Length > 0)
                         {
-                            String selChoice = this.medPassFolder;
-                            if(!selChoice.EndsWith("\\"))
-                                selChoice += "\\";
+                            String localFolder = this.medPassFolder;
+                            if(!localFolder.EndsWith("\\"))
+                                localFolder += "\\";
                             p = new Process();
                             p.StartInfo.FileName = wscpFilePath;
                             p.StartInfo.UseShellExecute = false;
@@ -2377,9 +2375,8 @@ namespace DiscoMAR
                             downloadStr = downloadStr.Replace("\\", "/");
                             if (!downloadStr.EndsWith("/"))
                                 downloadStr += "/";
-                            string subString2 = frm.selChoice;
-                            string escapedName = subString2.Replace("\"", "\"\"");
-                            string strDownLoad = "get -delete " + "\"" + downloadStr + escapedName + "\"" + "  " + "\"" + selChoice + escapedName + "\"";
+                            string escapedName = frm.selChoice.Replace("\"", "\"\"");
+                            string strDownLoad = "get -delete " + "\"" + downloadStr + escapedName + "\"" + "  " + "\"" + localFolder + escapedName + "\"";
                             p.StandardInput.WriteLine(strDownLoad);
                             p.StandardInput.Close();
                             p.StandardOutput.ReadToEnd();
@@ -2427,12 +2424,12 @@ namespace DiscoMAR
                 return;
             }
 
-            Assembly self1 = Assembly.GetExecutingAssembly();
-            string wscpFilePath = Path.GetDirectoryName(self1.Location);
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            string wscpFilePath = Path.GetDirectoryName(assembly.Location);
             wscpFilePath += "\\Utilities\\WinSCP.com";
             if (!File.Exists(wscpFilePath))
             {
-                wscpFilePath = Path.GetDirectoryName(self1.Location);
+                wscpFilePath = Path.GetDirectoryName(assembly.Location);
                 wscpFilePath += "\\WinSCP.com";
                 if (!File.Exists(wscpFilePath))
                 {
@@ -2457,14 +2454,14 @@ namespace DiscoMAR
                     p.StandardInput.WriteLine("option batch abort");
                     p.StandardInput.WriteLine("option confirm off");
                     p.StandardInput.WriteLine("option transfer binary");
-                    string openStr = "", envSep = ":";
+                    string openStr = "";
                     if (sftpPort == "21")
                     {
-                        openStr = "FTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort;
+                        openStr = "FTP://" + sftpUser + ":" + sftpPassword + "@" + sftpServer + ":" + sftpPort;
                     }
                     else
                     {
-                        openStr = "SFTP://" + sftpUser + envSep + sftpPassword + "@" + sftpServer + envSep + sftpPort + " -hostkey=" + '\"' + sftpKey + '\"';
+                        openStr = "SFTP://" + sftpUser + ":" + sftpPassword + "@" + sftpServer + ":" + sftpPort + " -hostkey=" + '\"' + sftpKey + '\"';
                     }
                     p.StandardInput.WriteLine("open " + openStr);
                     string uploadStr = sftpCompleteFolder;
@@ -2473,12 +2470,9 @@ namespace DiscoMAR
                         uploadStr = uploadStr.Replace("\\", "/");
                         if (!uploadStr.StartsWith("/"))
                             uploadStr = "/" + uploadStr;
-                        string meDPassFolder = this.medPassFolder;
-                        if (!meDPassFolder.EndsWith("\\"))
-                            meDPassFolder += "\\";
-                        string useXmlFile = Path.GetFileName(xmlFile);
+                        string fileName = Path.GetFileName(xmlFile);
                         string strUpload;
-                        strUpload = "put -delete " + "\"" + xmlFile + "\"" + "  " + "\"" + uploadStr + "/Completed_" + useXmlFile + "\"";
+                        strUpload = "put -delete " + "\"" + xmlFile + "\"" + "  " + "\"" + uploadStr + "/Completed_" + fileName + "\"";
                         this.reader.Close();
                         this.dgvDoses.DataSource = null;
                         this.dgvDoses.Rows.Clear();
