@@ -80,7 +80,7 @@ namespace DiscoMAR
         private ToolStripSeparator toolStripSeparator1;
         private ToolStripButton tsBtnZoom;
         private BarCode barcode;
-        private Label label1;
+        private Label lblYellow;
         private TextBox txtLegYellow;
         private ToolStripButton btnUnableToScan;
         private ToolStripButton tsBtnDownload;
@@ -147,7 +147,7 @@ namespace DiscoMAR
             this.tsBtnFindNext = new System.Windows.Forms.ToolStripButton();
             this.dgvDoses = new System.Windows.Forms.DataGridView();
             this.grpLegend = new System.Windows.Forms.GroupBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblYellow = new System.Windows.Forms.Label();
             this.txtLegYellow = new System.Windows.Forms.TextBox();
             this.lblOrange = new System.Windows.Forms.Label();
             this.txtLegOrange = new System.Windows.Forms.TextBox();
@@ -477,7 +477,7 @@ namespace DiscoMAR
             // grpLegend
             // 
             this.grpLegend.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.grpLegend.Controls.Add(this.label1);
+            this.grpLegend.Controls.Add(this.lblYellow);
             this.grpLegend.Controls.Add(this.txtLegYellow);
             this.grpLegend.Controls.Add(this.lblOrange);
             this.grpLegend.Controls.Add(this.txtLegOrange);
@@ -496,14 +496,14 @@ namespace DiscoMAR
             this.grpLegend.TabStop = false;
             this.grpLegend.Text = "Legend:";
             // 
-            // label1
+            // lblYellow
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(246, 18);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(110, 13);
-            this.label1.TabIndex = 11;
-            this.label1.Text = "Not Verified (Optional)";
+            this.lblYellow.AutoSize = true;
+            this.lblYellow.Location = new System.Drawing.Point(246, 18);
+            this.lblYellow.Name = "lblYellow";
+            this.lblYellow.Size = new System.Drawing.Size(110, 13);
+            this.lblYellow.TabIndex = 11;
+            this.lblYellow.Text = "Not Verified (Optional)";
             // 
             // txtLegYellow
             // 
