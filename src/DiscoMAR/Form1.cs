@@ -1630,7 +1630,7 @@ namespace DiscoMAR
                         {
                             dw1[j] = dw1[j] * 256;
                         }
-                        x0 = (int)encryptedString[i];
+                        x0 = encryptedString[i];
                         x3 = x0 - 48;
                         if ((uint)x3 > 9)
                         {
@@ -1641,7 +1641,7 @@ namespace DiscoMAR
                             dw1[j] = (uint)(x3 * 16) + dw1[j];
                         }
 
-                        x1 = (int)encryptedString[i + 1];
+                        x1 = encryptedString[i + 1];
                         x4 = x1 - 48;
                         if ((uint)x4 > 9)
                         {
@@ -1827,7 +1827,7 @@ namespace DiscoMAR
                 byte[] buffer = new byte[4096];
                 int read;
                 int filelen = (int)fs.Length;
-                int numOps = 0;
+                int totalRead = 0;
                 RijndaelManaged RMCrypto = new RijndaelManaged();
 
                 CryptoStream cs;
@@ -1844,12 +1844,12 @@ namespace DiscoMAR
                     CryptoStreamMode.Write);
                 }
 
-                while (numOps < (filelen))
+                while (totalRead < (filelen))
                 {
-                    read = fs.Read(buffer, 0, 4096);
+                    read = fs.Read(buffer, 0, buffer.Length);
                     cs.Write(buffer, 0, read);
 
-                    numOps += read;
+                    totalRead += read;
                 }
                 cs.Close();
                 fs.Close();
@@ -1880,13 +1880,13 @@ namespace DiscoMAR
             y = v[1];
             uint sum = 3337565984;
             uint delta = 2654435769;
-            uint m5;
+            uint round;
             uint k0 = k[0];
             uint k1 = k[1];
             uint k2 = k[2];
             uint k3 = k[3];
 
-            for (m5 = 32; m5 > 0; m5--)
+            for (round = 32; round > 0; round--)
             {
                 y -= ((z >> 5) + k3) ^ (z * 16 + k2) ^ (sum + z);
                 z -= ((y >> 5) + k1) ^ (y * 16 + k0) ^ (sum + y);
@@ -1902,13 +1902,13 @@ namespace DiscoMAR
             y = v[1];
             uint sum = 0;
             uint delta = 2654435769;
-            uint m5;
+            uint round;
             uint k0 = k[0];
             uint k1 = k[1];
             uint k2 = k[2];
             uint k3 = k[3];
 
-            for (m5 = 32; m5 > 0; m5--)
+            for (round = 32; round > 0; round--)
             {
                 sum += delta;
                 z += ((y >> 5) + k1) ^ (y * 16 + k0) ^ (sum + y);
