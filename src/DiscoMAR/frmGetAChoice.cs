@@ -139,12 +139,12 @@ namespace DiscoMAR {
 			// Empty entries are dropped, so "a\t\tb" or a trailing tab still gives two rows, and
 			// each row index matches its array index.
 			stChoices = choices.Split("\t".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			DataGridViewTextBoxColumn Text1 = new DataGridViewTextBoxColumn();
-			Text1.HeaderText = "Choice";
-			Text1.Name = "Choice";
-			Text1.ReadOnly = true;
-			Text1.Visible = true;
-			dgvChoices.Columns.Add(Text1);
+			DataGridViewTextBoxColumn colChoice = new DataGridViewTextBoxColumn();
+			colChoice.HeaderText = "Choice";
+			colChoice.Name = "Choice";
+			colChoice.ReadOnly = true;
+			colChoice.Visible = true;
+			dgvChoices.Columns.Add(colChoice);
 			int i = 0;
 			int iLimit = stChoices.Length;
 			while (i < iLimit) {

@@ -658,22 +658,22 @@ namespace DiscoMAR
 				// command worked.
 				process.StandardInput.WriteLine("option batch abort");
 				process.StandardInput.WriteLine("option confirm off");
-				string s = "";
+				string openStr = "";
 				// Port 21 picks plain FTP and sends no host key. Every other port uses SFTP with
 				// the entered key.
 				if(txtPort.Text == "21")
 				{
 					// User and password are escaped because ':' or '@' inside them would break the
 					// URL. For example a user of "a@b" becomes "a%40b".
-					s = "FTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text;
+					openStr = "FTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text;
 				}
 				else
 				{
 					// Inside the quoted -hostkey value, each double quote is doubled so that it
 					// stays part of the value.
-					s = "SFTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text + " -hostkey=\"" + txtKey.Text.Replace("\"", "\"\"") + "\"";
+					openStr = "SFTP://" + Uri.EscapeDataString(txtUser.Text) + ":" + Uri.EscapeDataString(txtPassword.Text) + "@" + txtSFTPServer.Text + ":" + txtPort.Text + " -hostkey=\"" + txtKey.Text.Replace("\"", "\"\"") + "\"";
 				}
-				process.StandardInput.WriteLine("open " + s);
+				process.StandardInput.WriteLine("open " + openStr);
 				// Closing input acts as end of script, so WinSCP exits after the open command and
 				// WaitForExit returns.
 				process.StandardInput.Close();
