@@ -2129,7 +2129,7 @@ namespace DiscoMAR
             try
             {
                 string textLine;
-                int StIndex;
+                int sepIndex;
                 string subString; 
                 StreamReader objReader = new StreamReader(iniFilePath);
                 subString = "";
@@ -2143,8 +2143,8 @@ namespace DiscoMAR
                     }
                     if (textLine.ToUpper().StartsWith("HOSTED~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         if(subString == "Y")
                             this.bHosted = true;
                         else
@@ -2152,50 +2152,50 @@ namespace DiscoMAR
                     }
                     else if (textLine.ToUpper().StartsWith("SERVER~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpServer = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("PORT~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpPort = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("USER~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpUser = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("PASSWORD~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpPassword = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("KEY~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpKey = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("PENDING~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpPendingFolder = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("COMPLETE~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.sftpCompleteFolder = subString;
                     }
                     else if (textLine.ToUpper().StartsWith("WORKING~"))
                     {
-                        StIndex = textLine.IndexOf("~");
-                        subString = textLine.Substring(StIndex + 1);
+                        sepIndex = textLine.IndexOf("~");
+                        subString = textLine.Substring(sepIndex + 1);
                         this.medPassFolder = subString;
                     }
                 }
